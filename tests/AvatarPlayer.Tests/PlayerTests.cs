@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AvatarPlayer.Example;
 using UnityEngine;
 using Xunit;
 using static AvatarPlayer.Tests.Frames;
@@ -8,15 +7,6 @@ namespace AvatarPlayer.Tests
 {
     public class PlayerTests
     {
-        static (IAvatarPlayer player, Transform root) Start(string avatarType, string avatarDataType)
-        {
-            var root = AvatarRig.Build(avatarType);
-            root.transform.rotation = Turn;
-            var player = AvatarPlayerFactory.CreateAvatarPlayer(avatarType);
-            player.Initialize(root, avatarDataType);
-            return (player, root.transform);
-        }
-
         const string Chest = "avatar_rig_GRP/root_JNT/body_JNT/chest_JNT";
         const string LeftHand = Chest + "/Bip001 L Clavicle/Bip001 L UpperArm/Bip001 L Forearm/L_Hand_End";
         const string RightHand = Chest + "/Bip001 R Clavicle/Bip001 R UpperArm/Bip001 R Forearm/R_Hand_End";
