@@ -46,7 +46,7 @@ namespace AvatarPlayer
         {
             AvatarDataAdpat?.Uninitialize();
 
-            AvatarDataAdpat = GenerateUtil.GetInstance<X3DAvatarAdaptBase>(avatarDataType);
+            AvatarDataAdpat = GenerateUtil.GetInstance<LODAvatarAdaptBase>(avatarDataType);
 
             AvatarDataAdpat?.Initialize(Root);
         }

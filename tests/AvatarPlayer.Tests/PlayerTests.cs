@@ -80,5 +80,26 @@ namespace AvatarPlayer.Tests
             new HumanPoseHandler(null, lodRoot).GetHumanPose(ref pose);
             Assert.Equal(new[] { 0.5f, 0.5f }, pose.muscles);
         }
+
+        [Fact]
+        public void SwitchingTheAdapterKeepsPlaying()
+        {
+            var (lod, lodRoot) = Start("LOD", "X3D");
+            lod.SetAvatarDataAdapt("LOD");
+            lod.ApplyData("{\"Muscles\":[0.5,0.25]}");
+            lod.SetAvatarDataAdapt("X3D");
+            lod.ApplyData(Json(X3D(new List<X3DAvatarTransform> { Bone("6", C), Bone("7", A) })));
+            var (x3d, x3dRoot) = Start("X3D", "X3D");
+            x3d.SetAvatarDataAdapt("X3D");
+            x3d.ApplyData(Json(X3D(new List<X3DAvatarTransform>())));
+
+            var pose = new HumanPose();
+            new HumanPoseHandler(null, lodRoot).GetHumanPose(ref pose);
+            Assert.Equal(new[] { 0.5f, 0.25f }, pose.muscles);
+            Assert.IsType<LODAvatarAdaptX3D>(lod.AvatarDataAdpat);
+            // Within its first 6 seconds the X3D adapter leaves the rig to the Animator.
+            Assert.True(lodRoot.GetComponent<Animator>().enabled);
+            Same(Turn * A, x3dRoot.Find("avatar_rig_GRP/root_JNT/body_JNT").rotation);
+        }
     }
 }
