@@ -35,6 +35,7 @@ namespace AvatarPlayer
             if (root)
             {
                 _animator = root.GetComponentInChildren<Animator>();
+                _humanposehandler?.Dispose();
                 _humanposehandler = new HumanPoseHandler(_animator.avatar, _animator.transform);
             }
         }
@@ -56,6 +57,8 @@ namespace AvatarPlayer
 
         public override void Uninitialize()
         {
+            _humanposehandler?.Dispose();
+            _humanposehandler = null;
         }
 
         private void UpdateHumanPose(HumanPoseData humanPoseData)

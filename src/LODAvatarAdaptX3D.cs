@@ -285,14 +285,15 @@ namespace AvatarPlayer
         }
 
         /// <summary>
-        /// A null anchor puts the hand back in its rest pose and resets its local rotation.
+        /// A null anchor, or one with the all-zero rotation of a missing one, puts the hand back in
+        /// its rest pose and resets its local rotation.
         /// </summary>
         public void AppleHandData(X3DAvatarHandData data)
         {
             /// 朝向系数
             Quaternion forwardQ = Quaternion.FromToRotation(_originBodyForward, body_JNT.forward);
 
-            if (data.RightHandAnchor != null)
+            if (data.RightHandAnchor != null && !data.RightHandAnchor.LocalRotation.Equals(new Quaternion()))
             {
                 m_rHand.transform.rotation = root_JNT.localToWorldMatrix.rotation * (data.RightHandAnchor.LocalRotation * rHandAnchorOffsetQ);
                 AjustTwisController(_rForearmTwisController, _rFTwisTemp);
@@ -305,7 +306,7 @@ namespace AvatarPlayer
             }
 
 
-            if (data.LeftHandAnchor != null)
+            if (data.LeftHandAnchor != null && !data.LeftHandAnchor.LocalRotation.Equals(new Quaternion()))
             {
                 m_lHand.transform.rotation = root_JNT.localToWorldMatrix.rotation * (data.LeftHandAnchor.LocalRotation * lHandAnchorOffsetQ);
                 AjustTwisController(_lForearmTwisController, _lFTwisTemp);
@@ -374,7 +375,7 @@ namespace AvatarPlayer
                 if (json != null)
                     return JsonUtility.FromJson<T>(json);
             }
-            else if (AssertFileUtil.FileIsExit(assestPath))
+            if (AssertFileUtil.FileIsExit(assestPath))
             {
                 string json = AssertFileUtil.ReadAllText(assestPath);
                 if (json != null)

@@ -155,19 +155,23 @@ namespace AvatarPlayer
                     {
                         if (bone.Name == "body_JNT")
                             t.localPosition = bone.LocalPos + Vector3.up * _bodyOffset;
-                        t.rotation = root_JNT.localToWorldMatrix.rotation * bone.LocalRotation;
+                        if (bone.Name == "root_JNT")
+                            t.localRotation = bone.LocalRotation;
+                        else
+                            t.rotation = root_JNT.localToWorldMatrix.rotation * bone.LocalRotation;
                     }
                 }
             }
         }
         
         /// <summary>
-        /// A missing anchor resets that hand to its rest pose. An anchor with a null bone list
-        /// moves the wrist and leaves the fingers as they are.
+        /// A missing anchor, which the parser fills with an all-zero rotation, resets that hand to
+        /// its rest pose. An anchor with a null bone list moves the wrist and leaves the fingers as
+        /// they are.
         /// </summary>
         public void AppleHandData(X3DAvatarHandData data)
         {
-            if (data.RightHandAnchor != null)
+            if (data.RightHandAnchor != null && !data.RightHandAnchor.LocalRotation.Equals(new Quaternion()))
             {
                 m_rHand.transform.rotation = root_JNT.localToWorldMatrix.rotation * data.RightHandAnchor.LocalRotation;
                 m_rHand.UpdateHand(data.RightHandBoneList);
@@ -177,7 +181,7 @@ namespace AvatarPlayer
                 m_rHand.ResetHand();
             }
             
-            if (data.LeftHandAnchor != null)
+            if (data.LeftHandAnchor != null && !data.LeftHandAnchor.LocalRotation.Equals(new Quaternion()))
             {
                 m_lHand.transform.rotation = root_JNT.localToWorldMatrix.rotation* data.LeftHandAnchor.LocalRotation;
                 m_lHand.UpdateHand(data.LeftHandBoneList);

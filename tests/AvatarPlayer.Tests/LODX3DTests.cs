@@ -59,6 +59,10 @@ namespace AvatarPlayer.Tests
                 var head = root.Find("head").GetComponent<SkinnedMeshRenderer>();
                 Assert.Equal(new[] { 0f, 40f, 40f, 40f }, new[] { head.GetBlendShapeWeight(3), head.GetBlendShapeWeight(6), head.GetBlendShapeWeight(68), head.GetBlendShapeWeight(69) });
 
+                // A missing anchor puts that hand back in its rest pose.
+                player.ApplyData(Json(X3D(fingers)));
+                Same(Quaternion.identity, root.Find("Bip_root/Bip001/Bip001 Pelvis/Bip001 Spine/Bip001 Spine1/Bip001 R Clavicle/Bip001 R UpperArm/Bip001 R Forearm/Bip001 R Hand").localRotation);
+
                 // One bone a hand hands back to the Animator, and the frame is not applied.
                 player.ApplyData(Json(X3D(new List<X3DAvatarTransform> { Bone("6", A) }, new List<X3DAvatarTransform> { Bone("9", C) })));
 

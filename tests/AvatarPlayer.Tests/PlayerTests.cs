@@ -37,6 +37,20 @@ namespace AvatarPlayer.Tests
         }
 
         [Fact]
+        public void RootJointTakesItsRotationOnEachFrameAlone()
+        {
+            var (player, root) = Start("X3D", "X3D");
+            var frame = X3D(new List<X3DAvatarTransform>());
+            frame.BodyData.BodyBoneList.Insert(0, Bone("root_JNT", C));
+
+            player.ApplyData(Json(frame));
+            player.ApplyData(Json(frame));
+
+            Same(C, root.Find("avatar_rig_GRP/root_JNT").localRotation);
+            Same(Turn * C * A, root.Find("avatar_rig_GRP/root_JNT/body_JNT").rotation);
+        }
+
+        [Fact]
         public void LODAvatarPlaysLODFrames()
         {
             var (player, root) = Start("LOD", "LOD");
