@@ -227,23 +227,23 @@ namespace AvatarPlayer
 
             if (_animator != null && !_animator.enabled && _avatarData != null)
             {
-                AppleAvatarData(_avatarData);
+                ApplyAvatarData(_avatarData);
             }
         }
 
-        public void AppleAvatarData(X3DAvatarData data)
+        public void ApplyAvatarData(X3DAvatarData data)
         {
-            AppleBodyData(data.BodyData);
-            AppleArmData(data.ArmData);
-            AppleHandData(data.HandData);
-            AppleExpressivData(data.ExpressivData);
+            ApplyBodyData(data.BodyData);
+            ApplyArmData(data.ArmData);
+            ApplyHandData(data.HandData);
+            ApplyExpressivData(data.ExpressivData);
         }
 
         /// <summary>
         /// Only the neck and neckBase entries are written; the other names are matched but not
         /// applied.
         /// </summary>
-        public void AppleBodyData(X3DAvatarBodyData data)
+        public void ApplyBodyData(X3DAvatarBodyData data)
         {
             if (data.BodyBoneList != null)
             {
@@ -276,7 +276,7 @@ namespace AvatarPlayer
             }
         }
 
-        public void AppleArmData(X3DAvatarArmData data)
+        public void ApplyArmData(X3DAvatarArmData data)
         {
             if (data != null)
             {
@@ -288,7 +288,7 @@ namespace AvatarPlayer
         /// A null anchor, or one with the all-zero rotation of a missing one, puts the hand back in
         /// its rest pose and resets its local rotation.
         /// </summary>
-        public void AppleHandData(X3DAvatarHandData data)
+        public void ApplyHandData(X3DAvatarHandData data)
         {
             /// 朝向系数
             Quaternion forwardQ = Quaternion.FromToRotation(_originBodyForward, body_JNT.forward);
@@ -336,7 +336,7 @@ namespace AvatarPlayer
         /// Indices found in the map set one weight. Index 6 is split into shapes 68 and 69 at half
         /// weight each, so a weight of 80 sets each to 40. Any other index is ignored.
         /// </summary>
-        public void AppleExpressivData(X3DAvatarExpressivData data)
+        public void ApplyExpressivData(X3DAvatarExpressivData data)
         {
             if (data.HeadBlendShapeParam != null)
             {

@@ -49,7 +49,7 @@ namespace AvatarPlayer
                 X3DAvatarData tmp = JsonUtility.FromJson<X3DAvatarData>(data);
                 if (tmp != null)
                 {
-                    AppleAvatarData(tmp);
+                    ApplyAvatarData(tmp);
                 }
             }
         }
@@ -96,18 +96,18 @@ namespace AvatarPlayer
         /// Body goes first, because the hands and body joints convert through root_JNT's current
         /// matrix, which the body data may change.
         /// </summary>
-        public void AppleAvatarData(X3DAvatarData data)
+        public void ApplyAvatarData(X3DAvatarData data)
         {
             if (data != null)
             {
-                AppleBodyData(data.BodyData);
-                AppleArmData(data.ArmData);
-                AppleHandData(data.HandData);
-                AppleExpressivData(data.ExpressivData);
+                ApplyBodyData(data.BodyData);
+                ApplyArmData(data.ArmData);
+                ApplyHandData(data.HandData);
+                ApplyExpressivData(data.ExpressivData);
             }
         }
         
-        public void AppleArmData(X3DAvatarArmData data)
+        public void ApplyArmData(X3DAvatarArmData data)
         {
             if (data != null)
             {
@@ -119,7 +119,7 @@ namespace AvatarPlayer
         /// Only the six named joints are driven and other names are skipped. Only body_JNT also
         /// takes a position. The data must not be null.
         /// </summary>
-        public void AppleBodyData(X3DAvatarBodyData data)
+        public void ApplyBodyData(X3DAvatarBodyData data)
         {
             if (data.BodyBoneList != null)
             {
@@ -169,7 +169,7 @@ namespace AvatarPlayer
         /// its rest pose. An anchor with a null bone list moves the wrist and leaves the fingers as
         /// they are.
         /// </summary>
-        public void AppleHandData(X3DAvatarHandData data)
+        public void ApplyHandData(X3DAvatarHandData data)
         {
             if (data.RightHandAnchor != null && !data.RightHandAnchor.LocalRotation.Equals(new Quaternion()))
             {
@@ -195,7 +195,7 @@ namespace AvatarPlayer
         /// <summary>
         /// Each Index must be a valid blend shape index on the head mesh.
         /// </summary>
-        public void AppleExpressivData(X3DAvatarExpressivData data)
+        public void ApplyExpressivData(X3DAvatarExpressivData data)
         {
             //驱动嘴部表情。
             if (data.HeadBlendShapeParam != null)
