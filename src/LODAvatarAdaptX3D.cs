@@ -13,7 +13,7 @@ namespace AvatarPlayer
     public class LODAvatarAdaptX3D : LODAvatarAdaptBase
     {
         public override string Version { get; } = "v1.0.0";
-        public override string AvatarDataType { get; } = "X3D";
+        public override string AvatarDataType { get; } = Const.X3D;
 
         Animator _animator;
 

@@ -6,13 +6,13 @@ namespace AvatarPlayer
     /// <summary>
     /// GenerateUtil.GetInstance matches this tag to select the adapter for data type "X3D".
     /// </summary>
-    [AvatarFlag("X3D")]
+    [AvatarFlag(Const.X3D)]
     public class X3DAvatarAdaptX3DData : X3DAvatarAdaptBase
     {
 
         public override string Version { get; } = "v1.0.0";
 
-        public override string AvatarDataType { get; } = "X3D";
+        public override string AvatarDataType { get; } = Const.X3D;
 
         private Vector3 _rootOffset = new Vector3(0, 1.7f, 0);
         

@@ -2,11 +2,11 @@ using UnityEngine;
 
 namespace AvatarPlayer
 {
-    [AvatarFlag("X3D")]
+    [AvatarFlag(Const.X3D)]
     public class X3DAvatarPlayer : IAvatarPlayer
     {
         public string Version { get; } = "v1.0.0";
-        public string AvatarType { get; } = "X3D";
+        public string AvatarType { get; } = Const.X3D;
         public IAvatarDataAdpat AvatarDataAdpat { get; set; }
         public GameObject Root { get; set; }
         public bool Enable { get; set; }
