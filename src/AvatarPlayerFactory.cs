@@ -4,12 +4,9 @@ namespace AvatarPlayer
     {
         public static IAvatarPlayer CreateAvatarPlayer(string playType)
         {
-            IAvatarPlayer avtarPlayer = null;
             // The type string is resolved by GenerateUtil; the result may be null, and callers get
             // it unchanged.
-            avtarPlayer = GenerateUtil.GetInstance<IAvatarPlayer>(playType);
-            
-            return avtarPlayer;
+            return GenerateUtil.GetInstance<IAvatarPlayer>(playType);
         }
     }
 }

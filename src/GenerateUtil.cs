@@ -11,7 +11,6 @@ namespace AvatarPlayer
         /// </summary>
         internal static T GetInstance<T>(string flag)
         {
-            T reT = default(T);
             foreach (var ass in AppDomain.CurrentDomain.GetAssemblies())
             {
                 var objTypes = ass.GetExportedTypes();
@@ -25,8 +24,7 @@ namespace AvatarPlayer
                             {
                                 if (attribute.AvatarPlayerType == flag)
                                 {
-                                    reT = (T)objType.Assembly.CreateInstance(objType.FullName);
-                                    return reT;
+                                    return (T)objType.Assembly.CreateInstance(objType.FullName);
                                 }
                             }
                         }
@@ -34,7 +32,7 @@ namespace AvatarPlayer
                 }
             }
 
-            return reT;
+            return default(T);
         }
     }
 }

@@ -70,7 +70,7 @@ namespace AvatarPlayer
                 // The body is always placed 0.9 up with no rotation. Only the muscles come from
                 // the data.
                 humanPose.bodyPosition = Vector3.up * 0.9f;
-                humanPose.bodyRotation = Quaternion.Euler(0, 0, 0);
+                humanPose.bodyRotation = Quaternion.identity;
                 humanPose.muscles = humanPoseData.Muscles;
 
                 _humanposehandler.SetHumanPose(ref humanPose);

@@ -119,27 +119,22 @@ namespace AvatarPlayer
             m_arm.InitOffsetQ(oculusData.ArmData, data.ArmData);
 
             /// 体偏移
-            using (List<X3DAvatarTransform>.Enumerator enumerator = oculusData.BodyData.BodyBoneList.GetEnumerator())
+            /// 初始化身体偏移四元数
+            foreach (X3DAvatarTransform item in oculusData.BodyData.BodyBoneList)
             {
-                /// 初始化身体偏移四元数
-                while (enumerator.MoveNext())
+                // Matched LOD entries are removed so that each one pairs only once.
+                X3DAvatarTransform one = data.BodyData.BodyBoneList.Find(tItem => tItem.Name == item.Name);
+
+                if (one != null)
                 {
-                    X3DAvatarTransform item = enumerator.Current;
-
-                    // Matched LOD entries are removed so that each one pairs only once.
-                    X3DAvatarTransform one = data.BodyData.BodyBoneList.Find(tItem => tItem.Name == item.Name);
-
-                    if (one != null)
+                    switch (item.Name)
                     {
-                        switch (item.Name)
-                        {
-                            case "body_JNT": bodyOffsetQ = Quaternion.Inverse(item.LocalRotation) * (one.LocalRotation); break;
-                            case "chest_JNT": chestOffsetQ = Quaternion.Inverse(item.LocalRotation) * (one.LocalRotation); break;
-                            case "neckBase_JNT": neckBaseOffsetQ = Quaternion.Inverse(item.LocalRotation) * (one.LocalRotation); break;
-                            case "neck_JNT": neckOffsetQ = Quaternion.Inverse(item.LocalRotation) * (one.LocalRotation); break;
-                        }
-                        data.BodyData.BodyBoneList.Remove(one);
+                        case "body_JNT": bodyOffsetQ = Quaternion.Inverse(item.LocalRotation) * (one.LocalRotation); break;
+                        case "chest_JNT": chestOffsetQ = Quaternion.Inverse(item.LocalRotation) * (one.LocalRotation); break;
+                        case "neckBase_JNT": neckBaseOffsetQ = Quaternion.Inverse(item.LocalRotation) * (one.LocalRotation); break;
+                        case "neck_JNT": neckOffsetQ = Quaternion.Inverse(item.LocalRotation) * (one.LocalRotation); break;
                     }
+                    data.BodyData.BodyBoneList.Remove(one);
                 }
             }
             /// 手偏移
