@@ -129,10 +129,10 @@ namespace AvatarPlayer
                 {
                     switch (item.Name)
                     {
-                        case "body_JNT": bodyOffsetQ = Quaternion.Inverse(item.LocalRotation) * (one.LocalRotation); break;
-                        case "chest_JNT": chestOffsetQ = Quaternion.Inverse(item.LocalRotation) * (one.LocalRotation); break;
-                        case "neckBase_JNT": neckBaseOffsetQ = Quaternion.Inverse(item.LocalRotation) * (one.LocalRotation); break;
-                        case "neck_JNT": neckOffsetQ = Quaternion.Inverse(item.LocalRotation) * (one.LocalRotation); break;
+                        case "body_JNT": bodyOffsetQ = Quaternion.Inverse(item.LocalRotation) * one.LocalRotation; break;
+                        case "chest_JNT": chestOffsetQ = Quaternion.Inverse(item.LocalRotation) * one.LocalRotation; break;
+                        case "neckBase_JNT": neckBaseOffsetQ = Quaternion.Inverse(item.LocalRotation) * one.LocalRotation; break;
+                        case "neck_JNT": neckOffsetQ = Quaternion.Inverse(item.LocalRotation) * one.LocalRotation; break;
                     }
                     data.BodyData.BodyBoneList.Remove(one);
                 }
@@ -144,8 +144,8 @@ namespace AvatarPlayer
             // Hand anchors get their own offsets; finger offsets are built per hand below.
             rHandStandard = data.HandData.RightHandAnchor.LocalRotation;
 
-            lHandAnchorOffsetQ = Quaternion.Inverse(oculusData.HandData.LeftHandAnchor.LocalRotation) * (data.HandData.LeftHandAnchor.LocalRotation);
-            rHandAnchorOffsetQ = Quaternion.Inverse(oculusData.HandData.RightHandAnchor.LocalRotation) * (data.HandData.RightHandAnchor.LocalRotation);
+            lHandAnchorOffsetQ = Quaternion.Inverse(oculusData.HandData.LeftHandAnchor.LocalRotation) * data.HandData.LeftHandAnchor.LocalRotation;
+            rHandAnchorOffsetQ = Quaternion.Inverse(oculusData.HandData.RightHandAnchor.LocalRotation) * data.HandData.RightHandAnchor.LocalRotation;
 
             m_lHand.InitOffsetQDic(oculusData.HandData.LeftHandBoneList, data.HandData.LeftHandBoneList);
             m_rHand.InitOffsetQDic(oculusData.HandData.RightHandBoneList, data.HandData.RightHandBoneList);

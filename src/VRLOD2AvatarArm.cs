@@ -44,10 +44,10 @@ namespace AvatarPlayer
         /// </summary>
         public void InitOffsetQ(X3DAvatarArmData origin, X3DAvatarArmData target)
         {
-            lUQ = Quaternion.Inverse(origin.LUpperArm_Rotation) * (target.LUpperArm_Rotation);
-            rUQ = Quaternion.Inverse(origin.RUpperArm_Rotation) * (target.RUpperArm_Rotation);
-            lFQ = Quaternion.Inverse(origin.LForeArm_Rotation) * (target.LForeArm_Rotation);
-            rFQ = Quaternion.Inverse(origin.RForeArm_Rotation) * (target.RForeArm_Rotation);
+            lUQ = Quaternion.Inverse(origin.LUpperArm_Rotation) * target.LUpperArm_Rotation;
+            rUQ = Quaternion.Inverse(origin.RUpperArm_Rotation) * target.RUpperArm_Rotation;
+            lFQ = Quaternion.Inverse(origin.LForeArm_Rotation) * target.LForeArm_Rotation;
+            rFQ = Quaternion.Inverse(origin.RForeArm_Rotation) * target.RForeArm_Rotation;
         }
 
         /// <summary>

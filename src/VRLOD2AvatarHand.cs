@@ -111,7 +111,7 @@ namespace AvatarPlayer
                 int temp = int.Parse(modleStandard[i].Name);
                 if (_standardHandData.ContainsKey(temp))
                 {
-                    _offsetQDic.Add(temp, Quaternion.Inverse(modleStandard[i].LocalRotation) * (_standardHandData[temp]));
+                    _offsetQDic.Add(temp, Quaternion.Inverse(modleStandard[i].LocalRotation) * _standardHandData[temp]);
                 }
             }
         }
@@ -130,7 +130,7 @@ namespace AvatarPlayer
                 target.Remove(lhItem);
                 if (lhItem != null)
                 {
-                    _offsetQDic.Add(temp, Quaternion.Inverse(origin[i].LocalRotation) * (lhItem.LocalRotation));
+                    _offsetQDic.Add(temp, Quaternion.Inverse(origin[i].LocalRotation) * lhItem.LocalRotation);
                 }
             }
         }
@@ -155,7 +155,7 @@ namespace AvatarPlayer
                         if (_offsetQDic.Count != 0 && _offsetQDic.ContainsKey(itemindex))
                             ThisHandDic[itemindex].rotation = _root.localToWorldMatrix.rotation * (item.LocalRotation * _offsetQDic[itemindex]);
                         else
-                            ThisHandDic[itemindex].rotation = _root.localToWorldMatrix.rotation * (item.LocalRotation);
+                            ThisHandDic[itemindex].rotation = _root.localToWorldMatrix.rotation * item.LocalRotation;
                     }
                 }
             }
