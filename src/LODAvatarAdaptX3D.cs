@@ -361,7 +361,7 @@ namespace AvatarPlayer
         /// </summary>
         public static T LoadConfig<T>(string path)
         {
-            string assestPath = Path.Combine(Application.streamingAssetsPath, "YearEndSummaryApp/Configs", path);
+            string assetPath = Path.Combine(Application.streamingAssetsPath, "YearEndSummaryApp/Configs", path);
             string isolatePath = Path.Combine(GetParentPath(Application.dataPath), "AssetBundles/Configs", path);
 
             if (AssertFileUtil.FileIsExit(isolatePath))
@@ -370,9 +370,9 @@ namespace AvatarPlayer
                 if (json != null)
                     return JsonUtility.FromJson<T>(json);
             }
-            if (AssertFileUtil.FileIsExit(assestPath))
+            if (AssertFileUtil.FileIsExit(assetPath))
             {
-                string json = AssertFileUtil.ReadAllText(assestPath);
+                string json = AssertFileUtil.ReadAllText(assetPath);
                 if (json != null)
                     return JsonUtility.FromJson<T>(json);
             }
@@ -390,10 +390,10 @@ namespace AvatarPlayer
             {
                 return path;
             }
-            int num = path.LastIndexOf("/");
-            if (num > 0)
+            int lastSlash = path.LastIndexOf("/");
+            if (lastSlash > 0)
             {
-                return path.Substring(0, num);
+                return path.Substring(0, lastSlash);
             }
             return path;
         }

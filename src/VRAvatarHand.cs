@@ -102,16 +102,16 @@ namespace AvatarPlayer
         /// sender is at rest. A non-integer Name throws FormatException and a duplicate Name throws
         /// on Add. Indices unknown here are skipped.
         /// </summary>
-        public void InitOffsetQDic(List<X3DAvatarTransform> modleStandard)
+        public void InitOffsetQDic(List<X3DAvatarTransform> modelStandard)
         {
             _offsetQDic.Clear();
-            for (int i = 0; i < modleStandard.Count; i++)
+            for (int i = 0; i < modelStandard.Count; i++)
             {
-                var key = int.Parse(modleStandard[i].Name);
+                var key = int.Parse(modelStandard[i].Name);
                 if (_standardHandData.ContainsKey(key))
                 {
                     _offsetQDic.Add(key,
-                        Quaternion.Inverse(modleStandard[i].LocalRotation) * _standardHandData[key]);
+                        Quaternion.Inverse(modelStandard[i].LocalRotation) * _standardHandData[key]);
                 }
             }
         }

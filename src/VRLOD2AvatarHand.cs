@@ -102,16 +102,16 @@ namespace AvatarPlayer
         /// Offset = inverse(model standard) * this rig's rest pose, for indices this hand has a
         /// bone for. Names must parse as int, or int.Parse throws.
         /// </summary>
-        public void InitOffsetQDic(List<X3DAvatarTransform> modleStandard)
+        public void InitOffsetQDic(List<X3DAvatarTransform> modelStandard)
         {
             _offsetQDic.Clear();
             // 初始化 hand 数据的 offset 四元数
-            for (int i = 0; i < modleStandard.Count; i++)
+            for (int i = 0; i < modelStandard.Count; i++)
             {
-                int temp = int.Parse(modleStandard[i].Name);
-                if (_standardHandData.ContainsKey(temp))
+                int key = int.Parse(modelStandard[i].Name);
+                if (_standardHandData.ContainsKey(key))
                 {
-                    _offsetQDic.Add(temp, Quaternion.Inverse(modleStandard[i].LocalRotation) * _standardHandData[temp]);
+                    _offsetQDic.Add(key, Quaternion.Inverse(modelStandard[i].LocalRotation) * _standardHandData[key]);
                 }
             }
         }
@@ -125,12 +125,12 @@ namespace AvatarPlayer
             _offsetQDic.Clear();
             for (int i = 0; i < origin.Count; i++)
             {
-                int temp = int.Parse(origin[i].Name);
-                X3DAvatarTransform lhItem = target.Find(item => item.Name == origin[i].Name);
-                target.Remove(lhItem);
-                if (lhItem != null)
+                int key = int.Parse(origin[i].Name);
+                X3DAvatarTransform targetItem = target.Find(item => item.Name == origin[i].Name);
+                target.Remove(targetItem);
+                if (targetItem != null)
                 {
-                    _offsetQDic.Add(temp, Quaternion.Inverse(origin[i].LocalRotation) * lhItem.LocalRotation);
+                    _offsetQDic.Add(key, Quaternion.Inverse(origin[i].LocalRotation) * targetItem.LocalRotation);
                 }
             }
         }

@@ -46,10 +46,10 @@ namespace AvatarPlayer
         {
             if (!string.IsNullOrEmpty(data))
             {
-                X3DAvatarData tmp = JsonUtility.FromJson<X3DAvatarData>(data);
-                if (tmp != null)
+                X3DAvatarData avatarData = JsonUtility.FromJson<X3DAvatarData>(data);
+                if (avatarData != null)
                 {
-                    ApplyAvatarData(tmp);
+                    ApplyAvatarData(avatarData);
                 }
             }
         }
